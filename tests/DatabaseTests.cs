@@ -19,7 +19,11 @@ namespace CalvaDor.Common.Tests
         /// </summary>
         private void CreateTable(string table)
         {
-            db.ExecuteNonQuery(new NpgsqlCommand("DROP TABLE IF EXISTS " + table + "; CREATE TABLE " + table + " (id serial, name text); INSERT INTO " + table + " (name) VALUES ('a'), ('b'), (NULL)"));
+            db.ExecuteNonQuery(new NpgsqlCommand("DROP TABLE IF EXISTS " + table + "; CREATE TABLE " + table + " (id serial, name text)"));
+            foreach (string name in new[] { "a", "b", null })
+            {
+                db.ExecuteNonQuery(Command("INSERT INTO " + table + " (name) VALUES (@name)", "name", name));
+            }
         }
 
         private static NpgsqlCommand Command(string sql, string name, object value)
@@ -44,12 +48,12 @@ namespace CalvaDor.Common.Tests
             Assert.Throws<PostgresException>(() => db.GetDataTable(new NpgsqlCommand("SELECT * FROM t_missing")));
 
             DataSet given = new DataSet();
-            db.GetDataSet("SELECT id FROM t_query WHERE id = 1", given, "first");
+            db.GetDataSet("SELECT id FROM t_query ORDER BY id LIMIT 1", given, "first");
             Assert.Same(given, db.GetDataSet(Command("SELECT id FROM t_query WHERE name = @name", "name", "a"), given, "first"));
             Assert.Equal(new[] { 1, 1 }, Ids(given.Tables["first"]));
             Assert.Equal(new[] { 2 }, Ids(db.GetDataSet(Command("SELECT id FROM t_query WHERE name = @name", "name", "b"), "second").Tables["second"]));
 
-            DataSet perCommand = db.GetDataSet(new[] { new NpgsqlCommand("SELECT id FROM t_query WHERE id = 3"), Command("SELECT id FROM t_query WHERE name = @name", "name", "a") });
+            DataSet perCommand = db.GetDataSet(new[] { new NpgsqlCommand("SELECT id FROM t_query WHERE name IS NULL"), Command("SELECT id FROM t_query WHERE name = @name", "name", "a") });
             Assert.Equal(new[] { new[] { 3 }, new[] { 1 } }, perCommand.Tables.Cast<DataTable>().Select(Ids));
         }
 
@@ -66,7 +70,7 @@ namespace CalvaDor.Common.Tests
 
             Assert.Equal(3, db.ExecuteScalar(new NpgsqlCommand("SELECT count(*) FROM t_statement")));
             Assert.Equal(1, db.ExecuteScalar(Command("SELECT count(*) FROM t_statement WHERE name = @name", "name", "c")));
-            Assert.Throws<PostgresException>(() => db.ExecuteNonQuery(new NpgsqlCommand("INSERT INTO t_missing VALUES (1)")));
+            Assert.Throws<PostgresException>(() => db.ExecuteNonQuery(new NpgsqlCommand("DELETE FROM t_missing")));
         }
 
         [Fact]
@@ -76,7 +80,7 @@ namespace CalvaDor.Common.Tests
             db.ExecuteTransactions(new[] { Command("INSERT INTO t_transaction (name) VALUES (@name)", "name", "c"), Command("DELETE FROM t_transaction WHERE name = @name", "name", "a") });
             Assert.Equal(new[] { 2, 3, 4 }, Ids(db.GetDataTable(new NpgsqlCommand("SELECT id FROM t_transaction ORDER BY id"))));
 
-            db.ExecuteTransactions(new[] { new NpgsqlCommand("DELETE FROM t_transaction"), new NpgsqlCommand("INSERT INTO t_missing VALUES (1)") });
+            db.ExecuteTransactions(new[] { new NpgsqlCommand("DELETE FROM t_transaction"), new NpgsqlCommand("DELETE FROM t_missing") });
             Assert.Equal(3, db.ExecuteScalar(new NpgsqlCommand("SELECT count(*) FROM t_transaction")));
         }
 

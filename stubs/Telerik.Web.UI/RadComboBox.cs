@@ -13,8 +13,8 @@ namespace Telerik.Web.UI
             Value = value;
         }
 
-        public string Text { get; set; }
-        public string Value { get; set; }
+        public string Text { get; }
+        public string Value { get; }
     }
 
     public class RadComboBox
