@@ -28,8 +28,8 @@ namespace CalvaDor.Common
                 if (e.Item is GridFilteringItem)
                 {
                     GridFilteringItem filteritem = (GridFilteringItem)e.Item;
-                    // columnNo advances only for text-box cells, so it indexes gridview.Columns by
-                    // counting text filters, not by cell position.
+                    // columnNo advances for each filter cell, text box or check box, so it indexes
+                    // gridview.Columns by counting filter cells.
                     int columnNo = 0;
                     foreach (TableCell cell in filteritem.Cells)
                     { 
@@ -40,7 +40,7 @@ namespace CalvaDor.Common
                             // -10.
                             if (cell.Controls[0].GetType() == typeof(TextBox))
                             {
-                                ((TextBox)cell.Controls[0]).Width = Unit.Pixel(Math.Abs(Convert.ToInt32(gridview.Columns[columnNo++].HeaderStyle.Width.Value) - 20));   /// Set filtervak nieuwe breedte
+                                ((TextBox)cell.Controls[0]).Width = Unit.Pixel(Math.Abs(Convert.ToInt32(gridview.Columns[columnNo].HeaderStyle.Width.Value) - 20));   /// Set filtervak nieuwe breedte
                             }
                             else if (cell.Controls[0].GetType() == typeof(CheckBox))     {
                                 cell.Controls[0].Visible = false;
@@ -48,6 +48,7 @@ namespace CalvaDor.Common
                             // With two or more controls, Controls[1] is the filter-function
                             // button; hiding it leaves only the value box.
                             cell.Controls[1].Visible = false;                           ////  verwijder filter is voorwaarde
+                            columnNo++;
                         }                       
                         else      
                         {
@@ -344,10 +345,11 @@ namespace CalvaDor.Common
                 rcb.Items.Clear();
 
                 // The blank item has value "0", so callers can read "0" as no selection. It comes
-                // before this request's rows.
-                rcb.Items.Add(new RadComboBoxItem("", "0"));
+                // first, on the first request only; the client's count includes it.
+                if (e.NumberOfItems == 0)
+                    rcb.Items.Add(new RadComboBoxItem("", "0"));
 
-                int itemOffSet = e.NumberOfItems;
+                int itemOffSet = Math.Max(e.NumberOfItems - 1, 0);
                 int endOffSet = itemOffSet + itemsPerRequest;
                 if (endOffSet > dt.Rows.Count)
                     endOffSet = dt.Rows.Count;
@@ -434,7 +436,9 @@ namespace CalvaDor.Common
                 DataRow row = table.Rows[i];
                 foreach (string keyColumn in keyColumns)
                 {
-                    rowString.Append(row[keyColumn]);
+                    // Each value is prefixed with its length, so "ab" + "c" and "a" + "bc" differ.
+                    string keyValue = row[keyColumn].ToString();
+                    rowString.Append(keyValue.Length).Append(':').Append(keyValue);
                 }
 
                 // The dictionary is used as a set of keys already seen; its values are unused.
@@ -468,7 +472,8 @@ namespace CalvaDor.Common
                 DataRow row = table.Rows[i];
                 foreach (string keyColumn in keyColumns)
                 {
-                    rowString.Append(row[keyColumn]);
+                    string keyValue = row[keyColumn].ToString();
+                    rowString.Append(keyValue.Length).Append(':').Append(keyValue);
                 }
 
                 if (rowDictionary.ContainsKey(rowString.ToString()))

@@ -180,8 +180,7 @@ namespace CalvaDor.Common
         }
 
         /// <summary>
-        /// Runs all commands in one transaction, all or none. On failure it rolls back and does not
-        /// rethrow, so a rolled-back batch returns like a committed one.
+        /// Runs all commands in one transaction, all or none. On failure it rolls back and rethrows.
         /// </summary>
         public void ExecuteTransactions(NpgsqlCommand[] queries)
         {
@@ -203,6 +202,7 @@ namespace CalvaDor.Common
                 catch (Exception)//For any other Exception occured during executing 
                 {//the database operation,RollBack the transaction.
                     trans.Rollback();
+                    throw;
                 }
             }
         }
@@ -213,9 +213,10 @@ namespace CalvaDor.Common
             using (NpgsqlConnection npgsqlConn = new NpgsqlConnection(connectionString))
             {
                 npgsqlConn.Open();
-                // currval reads the sequence value last taken by nextval in the same session. The
-                // regclass cast resolves the name passed as a parameter.
-                string strSQLQuery = "SELECT CURRVAL(CAST(@sequencename AS regclass))";
+                // Reads the sequence's last value, whichever session took it: currval would need
+                // the inserting session, and this connection is a new one. The regclass cast
+                // resolves the name passed as a parameter.
+                string strSQLQuery = "SELECT pg_sequence_last_value(CAST(@sequencename AS regclass))";
                 NpgsqlCommand npgsqlCmd = new NpgsqlCommand(strSQLQuery, npgsqlConn);
                 // Builds PostgreSQL's default serial sequence name: "orders" and "id" give
                 // "orders_id_seq".
@@ -232,7 +233,7 @@ namespace CalvaDor.Common
             using (NpgsqlConnection npgsqlConn = new NpgsqlConnection(connectionString))
             {
                 npgsqlConn.Open();
-                string strSQLQuery = "SELECT CURRVAL(CAST(@sequencename AS regclass))";
+                string strSQLQuery = "SELECT pg_sequence_last_value(CAST(@sequencename AS regclass))";
                 NpgsqlCommand npgsqlCmd = new NpgsqlCommand(strSQLQuery, npgsqlConn);
                 npgsqlCmd.Parameters.AddWithValue("sequencename", sequencename);
                 maxId = Convert.ToInt32(npgsqlCmd.ExecuteScalar());
@@ -301,6 +302,7 @@ namespace CalvaDor.Common
                 catch (Exception)
                 {
                     trans.Rollback();
+                    throw;
                 }
             }
             return dtbl;
@@ -330,6 +332,7 @@ namespace CalvaDor.Common
             }
             catch (Exception)
             {
+                throw;
             }
             return ds;
         }

@@ -58,7 +58,7 @@ namespace CalvaDor.Common.Tests
         [Fact]
         public void ItemCreatedShapesTheFilterRowAndLeavesOtherItems()
         {
-            RadGrid grid = Grid(150, 10);
+            RadGrid grid = Grid(150, 999, 10);
             TextBox wide = new TextBox(), narrow = new TextBox();
             CheckBox check = new CheckBox();
             GridFilteringItem row = FilterRow(grid, Cell(wide, new Button()), Cell(check, new Button()), Cell(narrow, new Button()), Cell());
@@ -226,6 +226,12 @@ namespace CalvaDor.Common.Tests
             Assert.Equal(new[] { "", "0" }, new[] { combo.Items[0].Text, combo.Items[0].Value });
             Assert.Equal("name0", combo.Items[1].Text);
             Assert.Equal("Items <b>1</b>-<b>25</b> out of <b>30</b>", e.Message);
+
+            // The next page starts at the row after the first page's last, with no second blank item.
+            e = new RadComboBoxItemsRequestedEventArgs { NumberOfItems = 26 };
+            CommonOperation.FillRadComboboxWithEmptyRow(combo, e, Rows(30), "name", "id", 0);
+            Assert.Equal(Enumerable.Range(25, 5).Select(i => "name" + i), combo.Items.Select(item => item.Text));
+            Assert.True(e.EndOfItems);
         }
 
         [Fact]
@@ -264,6 +270,7 @@ namespace CalvaDor.Common.Tests
             table.Rows.Add("2", "x", "y");
             table.Rows.Add("3", "x", "z");
             table.Rows.Add("4", "x", "y");
+            table.Rows.Add("5", "xy", "");
             DataTable copy = table.Copy();
             List<string> key = new List<string> { "a", "b" };
 
@@ -272,7 +279,7 @@ namespace CalvaDor.Common.Tests
 
             foreach (DataTable result in new[] { table, copy })
             {
-                Assert.Equal(new[] { "1", "3" }, result.Rows.Cast<DataRow>().Select(row => (string)row["id"]));
+                Assert.Equal(new[] { "1", "3", "5" }, result.Rows.Cast<DataRow>().Select(row => (string)row["id"]));
             }
         }
 

@@ -55,6 +55,7 @@ namespace CalvaDor.Common.Tests
 
             DataSet perCommand = db.GetDataSet(new[] { new NpgsqlCommand("SELECT id FROM t_query WHERE name IS NULL"), Command("SELECT id FROM t_query WHERE name = @name", "name", "a") });
             Assert.Equal(new[] { new[] { 3 }, new[] { 1 } }, perCommand.Tables.Cast<DataTable>().Select(Ids));
+            Assert.Throws<PostgresException>(() => db.GetDataSet(new[] { new NpgsqlCommand("SELECT id FROM t_query"), new NpgsqlCommand("SELECT * FROM t_missing") }));
         }
 
         [Fact]
@@ -80,7 +81,7 @@ namespace CalvaDor.Common.Tests
             db.ExecuteTransactions(new[] { Command("INSERT INTO t_transaction (name) VALUES (@name)", "name", "c"), Command("DELETE FROM t_transaction WHERE name = @name", "name", "a") });
             Assert.Equal(new[] { 2, 3, 4 }, Ids(db.GetDataTable(new NpgsqlCommand("SELECT id FROM t_transaction ORDER BY id"))));
 
-            db.ExecuteTransactions(new[] { new NpgsqlCommand("DELETE FROM t_transaction"), new NpgsqlCommand("DELETE FROM t_missing") });
+            Assert.Throws<PostgresException>(() => db.ExecuteTransactions(new[] { new NpgsqlCommand("DELETE FROM t_transaction"), new NpgsqlCommand("DELETE FROM t_missing") }));
             Assert.Equal(3, db.ExecuteScalar(new NpgsqlCommand("SELECT count(*) FROM t_transaction")));
         }
 
@@ -90,10 +91,13 @@ namespace CalvaDor.Common.Tests
             CreateTable("t_procedure");
             DataSet result = db.ExecuteProcedure(new[] { Command("SELECT id FROM t_procedure WHERE name = @name", "name", "b"), new NpgsqlCommand("SELECT id FROM t_procedure ORDER BY id DESC") });
             Assert.Equal(new[] { new[] { 2 }, new[] { 3, 2, 1 } }, result.Tables.Cast<DataTable>().Select(Ids));
+
+            Assert.Throws<PostgresException>(() => db.ExecuteProcedure(new[] { new NpgsqlCommand("DELETE FROM t_procedure RETURNING id"), new NpgsqlCommand("SELECT * FROM t_missing") }));
+            Assert.Equal(3, db.ExecuteScalar(new NpgsqlCommand("SELECT count(*) FROM t_procedure")));
         }
 
         [Fact]
-        public void LastInsertedIdComesFromTheInsertingSession()
+        public void LastInsertedIdReadsTheSequence()
         {
             CreateTable("t_last");
             using (NpgsqlConnection connection = db.GetConnection())
@@ -101,6 +105,9 @@ namespace CalvaDor.Common.Tests
                 connection.Open();
                 db.ExecuteNonQuery(Command("INSERT INTO t_last (name) VALUES (@name)", "name", "c"), connection);
                 Assert.Equal(4, db.GetLastInsertedID("t_last_id_seq", connection));
+                // Read on other sessions, while the inserting one is still open.
+                Assert.Equal(4, db.GetLastInsertedID("t_last", "id"));
+                Assert.Equal(4, db.GetLastInsertedID("t_last_id_seq"));
             }
 
             db.ExecuteNonQuery(Command("INSERT INTO t_last (name) VALUES (@name)", "name", "d"));
