@@ -61,9 +61,8 @@ namespace CalvaDor.Common
                     }
                 }
             }
-            catch (Exception errors)
+            catch (Exception)
             {
-                string error = errors.Message;        
             }
         }
 
@@ -119,9 +118,8 @@ namespace CalvaDor.Common
                     }
                 }
             }
-            catch (Exception errors)
+            catch (Exception)
             {
-                string error = errors.Message;
             }
         }
 
@@ -163,9 +161,8 @@ namespace CalvaDor.Common
 
                 }
             }
-            catch (Exception errors)
+            catch (Exception)
             {
-                string error = errors.Message;
             }
         }
 
@@ -190,9 +187,8 @@ namespace CalvaDor.Common
                         column.CurrentFilterFunction = GridKnownFunction.Contains;
                 }
             }
-            catch (Exception errors)
+            catch (Exception)
             {
-                string error = errors.Message;
             }
         }
 

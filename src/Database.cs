@@ -161,9 +161,8 @@ namespace CalvaDor.Common
                     sqlCmd.ExecuteNonQuery();
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string error = e.Message;
                 // Rethrows unchanged.
                 throw;
             }
