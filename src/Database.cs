@@ -189,12 +189,12 @@ namespace CalvaDor.Common
                 NpgsqlTransaction trans = npgsqlConn.BeginTransaction();
                 try
                 {
-                    foreach (NpgsqlCommand cmdString in queries)
+                    foreach (NpgsqlCommand query in queries)
                     {
-                        ParameterNullcheck(cmdString);
-                        cmdString.Transaction = trans;
-                        cmdString.Connection = npgsqlConn;
-                        cmdString.ExecuteNonQuery();
+                        ParameterNullcheck(query);
+                        query.Transaction = trans;
+                        query.Connection = npgsqlConn;
+                        query.ExecuteNonQuery();
                     }
                     trans.Commit();
                 }
@@ -208,7 +208,7 @@ namespace CalvaDor.Common
 
         public int GetLastInsertedID(string tableName, string colName)
         {
-            int maxId = -1;
+            int lastId = -1;
             using (NpgsqlConnection npgsqlConn = new NpgsqlConnection(connectionString))
             {
                 npgsqlConn.Open();
@@ -220,25 +220,25 @@ namespace CalvaDor.Common
                 // Builds PostgreSQL's default serial sequence name: "orders" and "id" give
                 // "orders_id_seq".
                 npgsqlCmd.Parameters.AddWithValue("sequencename", tableName + "_" + colName + "_seq");
-                maxId = Convert.ToInt32(npgsqlCmd.ExecuteScalar());
+                lastId = Convert.ToInt32(npgsqlCmd.ExecuteScalar());
                 npgsqlCmd.Dispose();
             }
-            return maxId;
+            return lastId;
         }
 
         public int GetLastInsertedID(string sequencename)
         {
-            int maxId = -1;
+            int lastId = -1;
             using (NpgsqlConnection npgsqlConn = new NpgsqlConnection(connectionString))
             {
                 npgsqlConn.Open();
                 string strSQLQuery = "SELECT pg_sequence_last_value(CAST(@sequencename AS regclass))";
                 NpgsqlCommand npgsqlCmd = new NpgsqlCommand(strSQLQuery, npgsqlConn);
                 npgsqlCmd.Parameters.AddWithValue("sequencename", sequencename);
-                maxId = Convert.ToInt32(npgsqlCmd.ExecuteScalar());
+                lastId = Convert.ToInt32(npgsqlCmd.ExecuteScalar());
                 npgsqlCmd.Dispose();
             }
-            return maxId;
+            return lastId;
         }
 
         /// <summary>
@@ -276,7 +276,7 @@ namespace CalvaDor.Common
 
         public DataSet ExecuteProcedure(NpgsqlCommand[] commands)
         {
-            DataSet dtbl = new DataSet();
+            DataSet ds = new DataSet();
             using (NpgsqlConnection npConn = new NpgsqlConnection(connectionString))
             {
                 npConn.Open();
@@ -292,7 +292,7 @@ namespace CalvaDor.Common
                         npcmd.Connection = npConn;
                         npAdapter.SelectCommand = npcmd;
                         npAdapter.Fill(newTable);
-                        dtbl.Tables.Add(newTable);
+                        ds.Tables.Add(newTable);
                         npAdapter.Dispose();
                         newTable.Dispose();
                     }
@@ -304,7 +304,7 @@ namespace CalvaDor.Common
                     throw;
                 }
             }
-            return dtbl;
+            return ds;
         }
 
         /// <summary> 
